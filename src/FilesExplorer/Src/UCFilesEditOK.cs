@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Collections.Specialized;
+
+namespace RalroZo.FilesWebPages {
+	/// <summary>
+	/// Filesft ɫʽҳ 
+	/// </summary>
+	public class UCFilesEditOK : Skins {
+		#region Զ
+		private string __filePath;
+		private string __fileCont;
+		private string __phyFilePath;
+		private NameValueCollection userinfo;
+
+		/// <summary>
+		/// ļ·
+		/// </summary>
+		public string FilePath {
+			get {return __filePath;}
+		}
+		#endregion
+		#region ¼
+		/// <summary>
+		/// ʼ
+		/// </summary>
+		/// <param name="sender">object</param>
+		/// <param name="e">System.EventArgs</param>
+		protected void Page_Load(object sender, EventArgs e) {
+			if (Session["FilesUserInfo"] is NameValueCollection) userinfo = (NameValueCollection)Session["FilesUserInfo"]; else Response.Redirect("FilesLogin.aspx?ref="+Str.UrlEnc(Request.Url.PathAndQuery));
+
+			FileAttributes beAttr;
+			bool needClearAttr = false;
+			FileInfo fi;
+
+			__filePath = Request.Form["key"];
+			__fileCont = Request.Form["fileCont"];
+
+			if (__filePath ==null || __filePath.Trim() == "" || __filePath.IndexOf(':') >-1 || __filePath.IndexOf('\\') >-1 || __filePath.IndexOf('<') >-1 || __filePath.IndexOf('>') >-1 || __filePath.IndexOf('|') >-1 || __filePath.IndexOf('"') >-1 || __filePath.IndexOf('?') >-1 || __filePath.IndexOf('*') >-1) {
+				ShowErrorInfo("errPath");
+				Response.End();
+			} else {
+				if (__filePath.Substring(0,1) != "/") __filePath = "/"+__filePath;
+			}
+			
+			if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1 && __filePath.ToLower().IndexOf(userinfo["UserRootDir"].ToLower()) != 0) ShowErrorInfo("noDirAuthorization");
+			try {
+				__phyFilePath = Request.MapPath(__filePath);
+				fi = new FileInfo(__phyFilePath);
+				if (fi.Exists) {
+					if (Str.Fix(userinfo["PribenixUserGrade"],0) == 1 || Str.CheckFileType(userinfo["UserFileType"],__filePath)) {
+						beAttr = fi.Attributes;
+						if ((beAttr & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {	//дļʱצֻĶ...ļԸڵ
+							fi.Attributes = beAttr ^ FileAttributes.ReadOnly;
+							needClearAttr = true;
+						}
+						if (WriteTextFile(__phyFilePath,__fileCont) == false) {	//д
+							if (needClearAttr) fi.Attributes = beAttr;
+							ShowErrorInfo("errWriteFile");
+						} else if (needClearAttr) fi.Attributes = beAttr;
+					} else ShowErrorInfo("noFileAuthorization");
+				} else ShowErrorInfo("fileNotExist");
+			} catch (System.ArgumentException) {
+				ShowErrorInfo("errPath");
+				Response.End();
+			} catch (Exception) {
+				ShowErrorInfo("errPath");
+				Response.End();
+			}
+			precessTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
+		}
+		#endregion
+	}
+}

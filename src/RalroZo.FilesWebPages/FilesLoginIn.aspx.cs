@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Data.OleDb;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+namespace RalroZo.FilesWebPages
+{
+	/// <summary>
+	/// FilesLoginIn 的摘要说明。
+	/// </summary>
+	public class FilesLoginIn : FilesPage
+	{
+		protected void Page_Load(object sender, EventArgs e)
+		{
+			LoadSkinControl();
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Data.OleDb;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using Skins;
+
+namespace RalroZo.FilesWebPages
+{
+	/// <summary>
+	/// FilesOper 的摘要说明。
+	/// </summary>
+	public class FilesOper : FilesPage
+	{
+		protected void Page_Init(object sender, EventArgs e)
+		{
+			// 验证会话及用户信息
+            CheckUserSession() ;
+		}
+
+		protected void Page_Load(object sender, EventArgs e)
+		{
+            LoadSkinControl() ;
+		}
+	}
+}
