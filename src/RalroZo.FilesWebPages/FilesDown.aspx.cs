@@ -8,7 +8,6 @@ using System.IO;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Skins;
 
 namespace RalroZo.FilesWebPages
 {

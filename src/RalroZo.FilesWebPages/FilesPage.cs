@@ -19,7 +19,7 @@ namespace RalroZo.FilesWebPages
         private static string ComputeLicenceKey(string sHost , string sSeed)
         {
             System.Text.StringBuilder cfg = new System.Text.StringBuilder(sSeed) ;
-            for (int i = 1 ; i < (64.0/cfg.Length) ; i ++) cfg.Append(sSeed) ;
+            for (int i = 1 ; i < (64.0/sSeed.Length) ; i ++) cfg.Append(sSeed) ;
             sSeed = cfg.Remove(64,cfg.Length-64).ToString() ;
             char[] aChar = sSeed.ToCharArray() ; 
             char[] bChar = (sHost + sSeed).ToCharArray(0,64) ;

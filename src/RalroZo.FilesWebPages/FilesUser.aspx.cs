@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Skins;
 
 namespace RalroZo.FilesWebPages
 {

@@ -276,7 +276,7 @@ namespace RalroZo.FilesWebPages {
 													string s = Request.MapPath(ses["SourcePath"]+skey[n].Replace("ecma",",").Replace("eslf","e"));
 													string d = Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e"));
 													if (d.ToLower().IndexOf(s.ToLower()) != 0 && !Directory.Exists(d))	//ƵĿļڼ
-														CopyDirectory(s,d);
+														DirHelper.CopyDirectory(s,d);
 												} catch {}
 											}
 										}

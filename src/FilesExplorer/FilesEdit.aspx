@@ -1,0 +1,1 @@
+<%@ Page ValidateRequest="false" Language="C#" Inherits="RalroZo.FilesWebPages.FilesEdit" %>
