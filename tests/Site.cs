@@ -48,6 +48,34 @@ namespace FilesNet.Tests
 
         public string PathOf(string relative) { return Path.Combine(Root, relative.TrimStart('/')); }
 
+        /// <summary>Runs SQL on the site's copy of the database.</summary>
+        public void Sql(string sql)
+        {
+            var p = Process.Start(new ProcessStartInfo("sqlite3", "\"" + PathOf("database/FilesNet.db") + "\"") { RedirectStandardInput = true });
+            p.StandardInput.Write(sql);
+            p.StandardInput.Close();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        /// <summary>Adds a normal user: MD5 of "secret1" as its password.</summary>
+        public void AddUser(string id, string root, string fileType = "txt|htm", int maxSize = 100)
+        {
+            Directory.CreateDirectory(PathOf(root));
+            Sql("insert into FilesUser values ('" + id + "','" + Md5("secret1") + "',0,'" + fileType + "','" + root + "','" + root + "'," + maxSize + ",20,3);");
+        }
+
+        public static string Md5(string s)
+        {
+            return Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(s)));
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (var until = DateTime.Now.AddSeconds(20); !condition(); Thread.Sleep(200))
+                Assert.True(DateTime.Now < until, "timed out");
+        }
+
         static int FreePort()
         {
             for (;;)
@@ -119,6 +147,11 @@ namespace FilesNet.Tests
         public HttpResponseMessage Post(string url, HttpContent content)
         {
             return http.Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = content });
+        }
+
+        public HttpResponseMessage SignIn(string user = "admin", string password = "admin888")
+        {
+            return Post("FilesLogin.aspx", "UserName", user, "UserPwd", password);
         }
 
         /// <summary>Follows redirects to the page they end at; returns its URL and text.</summary>

@@ -16,7 +16,7 @@ namespace RalroZo.FilesWebPages
 		protected void Page_Load(object sender, EventArgs e)
 		{
             Session.Remove("FilesUserInfo");
-            Session.Remove("FilesSelCont");
+            Session.Remove("FilesSubCont");
             LoadSkinControl();
 		}
 	}

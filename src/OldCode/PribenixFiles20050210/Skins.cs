@@ -168,7 +168,7 @@ namespace RalroZo.FilesWebPages
             public static string UrlEnc(string oStr)
             {
                 if (oStr != null && oStr != "") //转码结果需要替换掉‘+’号和UPCASE
-                    return HttpUtility.UrlEncode(oStr, System.Text.Encoding.Default).Replace("+", "%20").ToUpper();
+                    return System.Text.RegularExpressions.Regex.Replace(HttpUtility.UrlEncode(oStr, System.Text.Encoding.Default).Replace("+", "%20"), "%[0-9a-f]{2}", delegate(System.Text.RegularExpressions.Match m) { return m.Value.ToUpper(); });
                 else return "";
             }
 
