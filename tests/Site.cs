@@ -149,6 +149,13 @@ namespace FilesNet.Tests
             return http.Send(new HttpRequestMessage(HttpMethod.Post, url) { Content = content });
         }
 
+        public static Browser Admin(Site site)
+        {
+            var browser = new Browser(site);
+            browser.SignIn();
+            return browser;
+        }
+
         public HttpResponseMessage SignIn(string user = "admin", string password = "admin888")
         {
             return Post("FilesLogin.aspx", "UserName", user, "UserPwd", password);

@@ -69,7 +69,7 @@ namespace RalroZo.FilesWebPages
                                 System.Text.Encoding.ASCII.GetString(System.Text.Encoding.UTF8.GetBytes(System.Web.HttpUtility.UrlEncode(Skins.Str.GetExtName(sKey,'/'),System.Text.Encoding.GetEncoding("GB2312")).Replace('+',' ')))) ;
                             Response.AppendHeader("Content-Length" , ((new FileInfo(sFilePath)).Length).ToString()) ;
                             Response.ContentType = "application/octet-stream";
-                            Response.WriteFile(sKey);
+                            Response.WriteFile(sFilePath);
                         }catch{
                             ShowErrorInfo("errFilePath") ;
                         }

@@ -121,7 +121,7 @@ namespace RalroZo.FilesWebPages {
 							curFile = Request.MapPath(curPath+curFile);
 							oDRow = oDTable.NewRow();
 							oDRow["sourceFile"] = oUpFile.FileName;
-							oDRow["destFile"] = curPath+Str.GetExtName(oUpFile.FileName.Replace('/','\\'),'\\');
+							oDRow["destFile"] = curPath+Str.GetExtName("\\"+oUpFile.FileName.Replace('/','\\'),'\\');
 							try {
 								oUpFile.SaveAs(curFile);
 								oDRow["upState"] = "√";

@@ -652,7 +652,7 @@ namespace RalroZo.FilesWebPages
                 oT.SetLength(0);
                 try
                 {
-                    StreamWriter oSw = new StreamWriter(oT, System.Text.Encoding.Default);
+                    StreamWriter oSw = new StreamWriter(oT, new UTF8Encoding(false));
                     oSw.Write(sTxtCont);
                     oSw.Close();
                     return true;
