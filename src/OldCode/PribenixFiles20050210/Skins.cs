@@ -328,7 +328,7 @@ namespace RalroZo.FilesWebPages
 
             public static bool IsVirtualPath(string sName)
             {
-                if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.IndexOf('\\') > -1 || sName.IndexOf(System.IO.Path.VolumeSeparatorChar) > -1) return false;
+                if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.IndexOf('\\') > -1 || sName.IndexOf(':') > -1) return false;
                 
                 for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return false;
