@@ -51,13 +51,16 @@ namespace FilesNet.Tests
         }
 
         [Fact]
-        public void SignOutEndsTheSession()
+        public void SignOutEndsTheSessionAndForgetsCopiedItems()
         {
             var browser = new Browser(site);
             browser.SignIn();
-            Assert.Equal(HttpStatusCode.OK, browser.Get("FilesExplorer.aspx").StatusCode);
+            browser.Post("FilesOper.aspx?path=/", "act", "copy", "SubDir", "skin");
+            Assert.Contains("value=\"paste\"", Browser.Text(browser.Get("FilesExplorer.aspx?path=/")));
             Assert.Contains("重新登录", Browser.Text(browser.Get("FilesLoginOut.aspx")));
             Assert.StartsWith("/FilesLogin.aspx", browser.Get("FilesExplorer.aspx").Headers.Location.OriginalString);
+            browser.SignIn();
+            Assert.DoesNotContain("value=\"paste\"", Browser.Text(browser.Get("FilesExplorer.aspx?path=/")));
         }
     }
 

@@ -111,7 +111,8 @@ namespace FilesNet.Tests
 
         public void Dispose()
         {
-            try { server.Kill(true); server.WaitForExit(); } catch (InvalidOperationException) { }
+            Process.Start("kill", "-TERM " + server.Id).WaitForExit();    // serve.sh stops both servers and cleans up
+            if (!server.WaitForExit(10000)) server.Kill(true);
             Directory.Delete(Root, true);
         }
     }
