@@ -17,11 +17,6 @@ namespace FilesNet.Tests
             return site.PathOf(name);
         }
 
-        static string Location(HttpResponseMessage response)
-        {
-            return response.Headers.Location == null ? "" : response.Headers.Location.OriginalString;
-        }
-
         [Fact]
         public void CreateRenameAndDeleteFilesAndFolders()
         {
@@ -44,7 +39,7 @@ namespace FilesNet.Tests
         {
             File.WriteAllText(Folder("exists") + "/a.txt", "kept");
             var response = Browser.Admin(site).Get("FilesOper.aspx?path=/exists/&act=creFile&key=a.txt");
-            Assert.StartsWith("/FilesErrInfo.aspx?e=", Location(response));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=", Browser.Location(response));
             Assert.Equal("kept", File.ReadAllText(site.PathOf("exists/a.txt")));
         }
 
@@ -144,11 +139,11 @@ namespace FilesNet.Tests
             var response = admin.Get("FilesDown.aspx?key=/down/a.bin");
             Assert.Equal(new byte[] { 0, 1, 2, 255 }, response.Content.ReadAsByteArrayAsync().Result);
             Assert.Contains("filename=a.bin", response.Content.Headers.GetValues("Content-Disposition").Single());
-            Assert.StartsWith("/FilesErrInfo.aspx?e=errPath", Location(admin.Get("FilesDown.aspx?key=/down/")));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=errPath", Browser.Location(admin.Get("FilesDown.aspx?key=/down/")));
             site.AddUser("downer", "/downer/");
             var user = new Browser(site);
             user.SignIn("downer", "secret1");
-            Assert.StartsWith("/FilesErrInfo.aspx?e=noFileAuthorization", Location(user.Get("FilesDown.aspx?key=/down/a.bin")));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=noFileAuthorization", Browser.Location(user.Get("FilesDown.aspx?key=/down/a.bin")));
         }
 
         [Fact]
@@ -177,7 +172,7 @@ namespace FilesNet.Tests
             var user = new Browser(site);
             user.SignIn("unpacker", "secret1");
             var response = user.Post("FilesOper.aspx?path=/unpacker/", "act", "ext", "SubFile", "pack.rar");
-            Assert.StartsWith("/FilesErrInfo.aspx?e=noRarExtAuthorization", Location(response));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=noRarExtAuthorization", Browser.Location(response));
         }
     }
 }

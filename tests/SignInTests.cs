@@ -43,11 +43,11 @@ namespace FilesNet.Tests
             var browser = new Browser(site);
             var response = browser.Get("FilesExplorer.aspx?path=/skin/");
             Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-            string signIn = response.Headers.Location.OriginalString;
+            string signIn = Browser.Location(response);
             Assert.StartsWith("/FilesLogin.aspx?ref=", signIn);
             response = browser.Post(signIn, "UserName", "admin", "UserPwd", "admin888");
-            Assert.Equal("/FilesExplorer.aspx?path=/skin/", response.Headers.Location.OriginalString);
-            Assert.Contains("[default]", Browser.Text(browser.Get(response.Headers.Location.OriginalString)));
+            Assert.Equal("/FilesExplorer.aspx?path=/skin/", Browser.Location(response));
+            Assert.Contains("[default]", Browser.Text(browser.Get(Browser.Location(response))));
         }
 
         [Fact]
@@ -58,7 +58,7 @@ namespace FilesNet.Tests
             browser.Post("FilesOper.aspx?path=/", "act", "copy", "SubDir", "skin");
             Assert.Contains("value=\"paste\"", Browser.Text(browser.Get("FilesExplorer.aspx?path=/")));
             Assert.Contains("重新登录", Browser.Text(browser.Get("FilesLoginOut.aspx")));
-            Assert.StartsWith("/FilesLogin.aspx", browser.Get("FilesExplorer.aspx").Headers.Location.OriginalString);
+            Assert.StartsWith("/FilesLogin.aspx", Browser.Location(browser.Get("FilesExplorer.aspx")));
             browser.SignIn();
             Assert.DoesNotContain("value=\"paste\"", Browser.Text(browser.Get("FilesExplorer.aspx?path=/")));
         }
@@ -82,7 +82,7 @@ namespace FilesNet.Tests
             Assert.Equal("image/gif", picture.Content.Headers.ContentType.MediaType);
             Assert.Equal("GIF8", System.Text.Encoding.ASCII.GetString(picture.Content.ReadAsByteArrayAsync().Result, 0, 4));
             var response = browser.Post("FilesLogin.aspx", "UserName", "admin", "UserPwd", "admin888", "LoginCode", "1");
-            Assert.StartsWith("/FilesErrInfo.aspx?e=errLoginCode", response.Headers.Location.OriginalString);
+            Assert.StartsWith("/FilesErrInfo.aspx?e=errLoginCode", Browser.Location(response));
         }
     }
 }

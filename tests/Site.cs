@@ -174,6 +174,11 @@ namespace FilesNet.Tests
             return (url, Text(response));
         }
 
+        public static string Location(HttpResponseMessage response)
+        {
+            return response.Headers.Location == null ? "" : response.Headers.Location.OriginalString;
+        }
+
         public static string Text(HttpResponseMessage response)
         {
             return response.Content.ReadAsStringAsync().Result;

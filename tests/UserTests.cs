@@ -10,10 +10,6 @@ namespace FilesNet.Tests
         readonly Site site;
         public UserTests(Site site) { this.site = site; }
 
-        static string Location(System.Net.Http.HttpResponseMessage response)
-        {
-            return response.Headers.Location == null ? "" : response.Headers.Location.OriginalString;
-        }
 
         static System.Net.Http.HttpResponseMessage Add(Browser admin, string id, string password = "password1")
         {
@@ -34,14 +30,14 @@ namespace FilesNet.Tests
 
         bool SignsIn(string id, string password)
         {
-            return Location(new Browser(site).SignIn(id, password)).StartsWith("/FilesExplorer.aspx");
+            return Browser.Location(new Browser(site).SignIn(id, password)).StartsWith("/FilesExplorer.aspx");
         }
 
         [Fact]
         public void AdminAddsAUserWhoCanThenSignIn()
         {
             var admin = Browser.Admin(site);
-            Assert.Equal("/FilesUser.aspx?p=1", Location(Add(admin, "added")));
+            Assert.Equal("/FilesUser.aspx?p=1", Browser.Location(Add(admin, "added")));
             Assert.True(SignsIn("added", "password1"));
             var page = Browser.Text(Add(admin, "ab"));
             Assert.Contains("用户名只能由3到12个英文", page);
@@ -75,10 +71,10 @@ namespace FilesNet.Tests
             Assert.Contains("value=\"/changed/\"", Browser.Text(admin.Get("FilesUserModify.aspx?id=changed&p=1")));
             var response = admin.Post("FilesUserModify.aspx?p=1", "UserID", "changed", "UserPwd", "", "UserFileType", "txt|jpg",
                 "UserRootDir", "/moved/", "UserDefaultDir", "/moved/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10");
-            Assert.Equal("/FilesUser.aspx?p=1", Location(response));
+            Assert.Equal("/FilesUser.aspx?p=1", Browser.Location(response));
             var pages = string.Concat(Pages(admin));
             Assert.Matches("<td>changed</td>\\s*<td>普通用户</td>\\s*<td>txt\\|jpg</td>\\s*<td>/moved/</td>", pages);
-            Assert.StartsWith("/FilesErrInfo.aspx?e=userNotExist", Location(admin.Get("FilesUserModify.aspx?id=nobody&p=1")));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=userNotExist", Browser.Location(admin.Get("FilesUserModify.aspx?id=nobody&p=1")));
         }
 
         [Fact]
@@ -102,7 +98,7 @@ namespace FilesNet.Tests
             site.AddUser("normal", "/normal/");
             var user = new Browser(site);
             user.SignIn("normal", "secret1");
-            Assert.StartsWith("/FilesErrInfo.aspx?e=noUserAuthorization", Location(user.Get("FilesUser.aspx")));
+            Assert.StartsWith("/FilesErrInfo.aspx?e=noUserAuthorization", Browser.Location(user.Get("FilesUser.aspx")));
         }
     }
 }
