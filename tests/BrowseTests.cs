@@ -18,10 +18,8 @@ namespace FilesNet.Tests
 
         Browser UserWithFiles(string user, params string[] names)
         {
-            site.AddUser(user, "/" + user + "/");
+            var browser = site.AddUser(user, "/" + user + "/");
             foreach (var name in names) File.WriteAllText(site.PathOf(user + "/" + name), name);
-            var browser = new Browser(site);
-            browser.SignIn(user, "secret1");
             return browser;
         }
 

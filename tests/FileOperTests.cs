@@ -92,9 +92,7 @@ namespace FilesNet.Tests
         public void UserCannotEditOutsideItsRoot()
         {
             File.WriteAllText(Folder("private") + "/a.txt", "TOPSECRET");
-            site.AddUser("editor", "/editor/");
-            var browser = new Browser(site);
-            browser.SignIn("editor", "secret1");
+            var browser = site.AddUser("editor", "/editor/");
             var page = Browser.Text(browser.Get("FilesEdit.aspx?key=/private/a.txt"));
             Assert.Contains("该文件不在你的管理目录内", page);
             Assert.DoesNotContain("TOPSECRET", page);
@@ -123,9 +121,7 @@ namespace FilesNet.Tests
         [Fact]
         public void UploadKeepsAUserToItsFileTypesAndSize()
         {
-            site.AddUser("uploader", "/uploader/", "txt", 100);
-            var browser = new Browser(site);
-            browser.SignIn("uploader", "secret1");
+            var browser = site.AddUser("uploader", "/uploader/", "txt", 100);
             var page = Browser.Text(browser.Post("FilesUpload.aspx", Upload("/uploader/", ("ok.txt", 10), ("no.exe", 10), ("big.txt", 500))));
             Assert.Equal(new[] { "ok.txt" }, Directory.GetFiles(site.PathOf("uploader")).Select(Path.GetFileName));
             Assert.Contains("上传成功 1 个，失败 1 个", page);
@@ -140,9 +136,7 @@ namespace FilesNet.Tests
             Assert.Equal(new byte[] { 0, 1, 2, 255 }, response.Content.ReadAsByteArrayAsync().Result);
             Assert.Contains("filename=a.bin", response.Content.Headers.GetValues("Content-Disposition").Single());
             Assert.StartsWith("/FilesErrInfo.aspx?e=errPath", Browser.Location(admin.Get("FilesDown.aspx?key=/down/")));
-            site.AddUser("downer", "/downer/");
-            var user = new Browser(site);
-            user.SignIn("downer", "secret1");
+            var user = site.AddUser("downer", "/downer/");
             Assert.StartsWith("/FilesErrInfo.aspx?e=noFileAuthorization", Browser.Location(user.Get("FilesDown.aspx?key=/down/a.bin")));
         }
 
@@ -168,9 +162,7 @@ namespace FilesNet.Tests
         [Fact]
         public void UserCannotUnpack()
         {
-            site.AddUser("unpacker", "/unpacker/");
-            var user = new Browser(site);
-            user.SignIn("unpacker", "secret1");
+            var user = site.AddUser("unpacker", "/unpacker/");
             var response = user.Post("FilesOper.aspx?path=/unpacker/", "act", "ext", "SubFile", "pack.rar");
             Assert.StartsWith("/FilesErrInfo.aspx?e=noRarExtAuthorization", Browser.Location(response));
         }

@@ -58,11 +58,14 @@ namespace FilesNet.Tests
             Assert.Equal(0, p.ExitCode);
         }
 
-        /// <summary>Adds a normal user: MD5 of "secret1" as its password.</summary>
-        public void AddUser(string id, string root, string fileType = "txt|htm", int maxSize = 100)
+        /// <summary>Adds a normal user, "secret1" its password, and returns a browser signed in as it.</summary>
+        public Browser AddUser(string id, string root, string fileType = "txt|htm", int maxSize = 100)
         {
             Directory.CreateDirectory(PathOf(root));
             Sql("insert into FilesUser values ('" + id + "','" + Md5("secret1") + "',0,'" + fileType + "','" + root + "','" + root + "'," + maxSize + ",20,3);");
+            var browser = new Browser(this);
+            browser.SignIn(id, "secret1");
+            return browser;
         }
 
         public static string Md5(string s)

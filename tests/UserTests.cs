@@ -95,9 +95,7 @@ namespace FilesNet.Tests
         [Fact]
         public void NormalUserCannotManageUsers()
         {
-            site.AddUser("normal", "/normal/");
-            var user = new Browser(site);
-            user.SignIn("normal", "secret1");
+            var user = site.AddUser("normal", "/normal/");
             Assert.StartsWith("/FilesErrInfo.aspx?e=noUserAuthorization", Browser.Location(user.Get("FilesUser.aspx")));
         }
     }
