@@ -28,6 +28,11 @@ namespace FilesNet.Tests
             return Enumerable.Range(1, count).Select(p => Browser.Text(admin.Get("FilesUser.aspx?p=" + p))).ToArray();
         }
 
+        static int Count(Browser admin)
+        {
+            return int.Parse(Regex.Match(Browser.Text(admin.Get("FilesUser.aspx?p=1")), "共 (\\d+) 个用户").Groups[1].Value);
+        }
+
         bool SignsIn(string id, string password)
         {
             return Browser.Location(new Browser(site).SignIn(id, password)).StartsWith("/FilesExplorer.aspx");
@@ -57,7 +62,9 @@ namespace FilesNet.Tests
             Assert.Equal(pages.SelectMany(l => l).Distinct().Count(), pages.Sum(l => l.Length));
             Assert.Contains("listed3", pages.Last());
             Assert.Contains("admin", Listed(Browser.Text(admin.Get("FilesUser.aspx?p=1"))));
+            int before = Count(admin);
             admin.Post("FilesUser.aspx?p=1", "UserID", "listed1", "UserID", "listed2");
+            Assert.Equal(before - 2, Count(admin));
             Assert.False(SignsIn("listed1", "password1"));
             Assert.False(SignsIn("listed2", "password1"));
             Assert.True(SignsIn("listed3", "password1"));
@@ -84,12 +91,13 @@ namespace FilesNet.Tests
             var user = new Browser(site);
             user.SignIn("config", "password1");
             Assert.Contains("用户名：config", Browser.Text(user.Get("FilesUserConfig.aspx")));
-            string[] form = { "UserPwd", "password2", "UserDefaultDir", "/config/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10" };
+            string[] form = { "UserPwd", "password2", "UserDefaultDir", "/config/", "MaxFileSize", "99999", "DirPageSize", "10", "FilePageSize", "10" };
             Assert.Contains("修改资料失败", Browser.Text(user.Post("FilesUserConfig.aspx", form.Concat(new[] { "UserPwdOld", "wrongpass" }).ToArray())));
             Assert.True(SignsIn("config", "password1"));
             Assert.Contains("修改资料成功", Browser.Text(user.Post("FilesUserConfig.aspx", form.Concat(new[] { "UserPwdOld", "password1" }).ToArray())));
             Assert.True(SignsIn("config", "password2"));
             Assert.False(SignsIn("config", "password1"));
+            Assert.Matches("<td>config</td>(\\s*<td>[^<]*</td>){3}\\s*<td>50</td>", string.Concat(Pages(Browser.Admin(site))));
         }
 
         [Fact]

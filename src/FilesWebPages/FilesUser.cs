@@ -112,6 +112,9 @@ namespace RalroZo.FilesWebPages
 							uList = "Delete from FilesUser where PribenixUserID='"+uList.Replace("'", "''").Replace(",", "' or PribenixUserID='")+"'";
 							this.ExecNonQuery(uList);
 							_userCount -= this.AffectedRows;
+							Application.Lock();
+							Application["FilesUserCount"] = _userCount;
+							Application.UnLock();
 							Response.Write("<!--删除用户数："+this.AffectedRows+" 人-->\r\n");
 						}
 					}

@@ -146,7 +146,7 @@ namespace RalroZo.FilesWebPages
 					_userFileType = Request.Form["UserFileType"]==null ? "*" : Request.Form["UserFileType"];
 					_userRootDir = Request.Form["UserRootDir"]==null ? "" : Request.Form["UserRootDir"].Trim();
 					_userDefaultDir = Request.Form["UserDefaultDir"]==null ? "" : Request.Form["UserDefaultDir"];
-					_maxFileSize = (int)Math.Min(Str.CDbl(Request.Form["MaxFileSize"],0)*1000, int.MaxValue);
+					_maxFileSize = Str.Fix(this.userInfo["UserMaxFileSize"],-1);
 					_dirPageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["DirPageSize"], 20)));
 					_filePageSize = Math.Min(200,Math.Max(2,Str.Fix(Request.Form["FilePageSize"], 20)));
 					#endregion
@@ -162,8 +162,7 @@ namespace RalroZo.FilesWebPages
 						{
 							sqlStr = "update FilesUser set PribenixUserPwd='"
 								+FormsAuthentication.HashPasswordForStoringInConfigFile(_userPwd, "MD5")+"',UserDefaultDir='"
-								+_userDefaultDir.Replace("'", "''")+"',UserMaxFileSize="
-								+_maxFileSize+",UserDirPageSize="
+								+_userDefaultDir.Replace("'", "''")+"',UserDirPageSize="
 								+_dirPageSize+",UserFilePageSize="
 								+_filePageSize+" where PribenixUserID='"
 								+_userID.Replace("'", "''")+"' and PribenixUserPwd='"+FormsAuthentication.HashPasswordForStoringInConfigFile(_userPwdOld, "MD5")+"'";
@@ -172,8 +171,7 @@ namespace RalroZo.FilesWebPages
 						else
 						{
 							sqlStr = "update FilesUser set UserDefaultDir='"
-								+_userDefaultDir.Replace("'", "''")+"',UserMaxFileSize="
-								+_maxFileSize+",UserDirPageSize="
+								+_userDefaultDir.Replace("'", "''")+"',UserDirPageSize="
 								+_dirPageSize+",UserFilePageSize="
 								+_filePageSize+" where PribenixUserID='"
 								+_userID.Replace("'", "''")+"' and PribenixUserPwd='"+FormsAuthentication.HashPasswordForStoringInConfigFile(_userPwdOld, "MD5")+"'";

@@ -10,7 +10,7 @@
 <p>原密码：<input type="password" name="UserPwdOld" maxlength="32"></p>
 <p>新密码：<input type="password" name="UserPwd" maxlength="32">（不修改请留空）</p>
 <p>默认目录：<input type="text" name="UserDefaultDir" value="<%=Str.InputEnc(UserDefaultDir)%>"></p>
-<p>最大文件：<input type="text" name="MaxFileSize" value="<%=MaxFileSize%>"> K</p>
+<p>最大文件：<%=MaxFileSize%> K</p>
 <p>每页目录数：<input type="text" name="DirPageSize" value="<%=DirPageSize%>"> 每页文件数：<input type="text" name="FilePageSize" value="<%=FilePageSize%>"></p>
 <p><input type="submit" value="保存"> <a href="FilesExplorer.aspx">返回文件管理</a></p>
 </form>
