@@ -96,6 +96,23 @@ namespace FilesNet.Tests
             var page = Browser.Text(browser.Get("FilesEdit.aspx?key=/private/a.txt"));
             Assert.Contains("该文件不在你的管理目录内", page);
             Assert.DoesNotContain("TOPSECRET", page);
+            browser.Post("FilesEdit.aspx", "act", "saveEdit", "key", "/editor/../private/a.txt", "fileCont", "changed");
+            Assert.Equal("TOPSECRET", File.ReadAllText(site.PathOf("private/a.txt")));
+        }
+
+        [Fact]
+        public void UserFileOperationsStayInsideItsRoot()
+        {
+            File.WriteAllText(Folder("others") + "/a.txt", "theirs");
+            var user = site.AddUser("operator", "/operator/");
+            Directory.CreateDirectory(site.PathOf("operator/others"));
+            Directory.CreateDirectory(site.PathOf("operator/sub/deep"));
+            user.Get("FilesOper.aspx?path=/operator/../others/&act=del&key=a.txt");
+            user.Post("FilesOper.aspx?path=/operator/", "act", "cut", "SubFile", "../others/a.txt");
+            user.Post("FilesOper.aspx?path=/operator/sub/", "act", "paste");
+            user.Post("FilesOper.aspx?path=/operator/sub/deep/", "act", "del", "SubDir", "..");
+            Assert.Equal("theirs", File.ReadAllText(site.PathOf("others/a.txt")));
+            Assert.True(Directory.Exists(site.PathOf("operator/sub/deep")));
         }
 
         static MultipartFormDataContent Upload(string path, params (string Name, int Size)[] files)

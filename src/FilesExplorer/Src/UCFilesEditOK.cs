@@ -43,7 +43,7 @@ namespace RalroZo.FilesWebPages {
 				if (__filePath.Substring(0,1) != "/") __filePath = "/"+__filePath;
 			}
 			
-			if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1 && __filePath.ToLower().IndexOf(userinfo["UserRootDir"].ToLower()) != 0) ShowErrorInfo("noDirAuthorization");
+			if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1 && (__filePath.ToLower().IndexOf(userinfo["UserRootDir"].ToLower()) != 0 || (__filePath+"/").IndexOf("/../") > -1)) ShowErrorInfo("noDirAuthorization");
 			try {
 				__phyFilePath = Request.MapPath(__filePath);
 				fi = new FileInfo(__phyFilePath);

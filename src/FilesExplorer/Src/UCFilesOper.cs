@@ -222,8 +222,8 @@ namespace RalroZo.FilesWebPages {
 						case "cut":
 							ses = new NameValueCollection();
 							ses["SourcePath"] = curPath;
-							ses["SubDir"] = Request.Form["SubDir"];
-							ses["SubFile"] = Request.Form["SubFile"];
+							ses["SubDir"] = Request.Form["SubDir"] != null && Str.IsRightName(Request.Form["SubDir"]) ? Request.Form["SubDir"] : null;
+							ses["SubFile"] = Request.Form["SubFile"] != null && Str.IsRightName(Request.Form["SubFile"]) ? Request.Form["SubFile"] : null;
 							ses["act"] = Request.Form["act"];
 							Session["FilesSubCont"] = ses;
 							break;

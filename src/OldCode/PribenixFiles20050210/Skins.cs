@@ -348,7 +348,7 @@ namespace RalroZo.FilesWebPages
 
             public static bool IsRightName(string sName)
             {
-                if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.Replace('\\', '/').IndexOf('/') > -1) return false;
+                if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.Replace('\\', '/').IndexOf('/') > -1 || ("," + sName + ",").IndexOf(",..,") > -1) return false;
                 
                 for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return false;
@@ -685,7 +685,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sPath.Substring(0, 1) != "/") sPath = "/" + sPath;
                 if (sPath != "/" && sPath[sPath.Length - 1] != '/') sPath += "/";
-                if (sRootPath != null && String.Compare(sPath, 0, sRootPath, 0, sRootPath.Length, true) != 0) return sRootPath; else return sPath;
+                if (sRootPath != null && (String.Compare(sPath, 0, sRootPath, 0, sRootPath.Length, true) != 0 || sPath.IndexOf("/../") > -1)) return sRootPath; else return sPath;
             }
         }
 
@@ -697,7 +697,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sPath.Substring(0, 1) != "/") sPath = "/" + sPath;
                 if (sPath != "/" && sPath[sPath.Length - 1] != '/') sPath += "/";
-                if (sRootPath != null && String.Compare(sPath, 0, sRootPath, 0, sRootPath.Length, true) != 0) return sRootPath; else return sPath;
+                if (sRootPath != null && (String.Compare(sPath, 0, sRootPath, 0, sRootPath.Length, true) != 0 || sPath.IndexOf("/../") > -1)) return sRootPath; else return sPath;
             }
         }
 
