@@ -3,7 +3,7 @@
 # fastcgi-mono-server4 on 127.0.0.1:PORT+1 behind nginx on 127.0.0.1:PORT.
 # Usage: ./serve.sh [SITE] [PORT]   (defaults: src/FilesExplorer 8080)
 set -e
-export LC_ALL=C.UTF-8	# the site reads and writes text as Encoding.Default: UTF-8
+export LC_ALL=C.UTF-8	# the site encodes names in its links as Encoding.Default: UTF-8
 site=$(cd "${1:-src/FilesExplorer}" && pwd)
 port=${2:-8080}
 fcgi=$((port + 1))

@@ -627,7 +627,7 @@ namespace RalroZo.FilesWebPages
             {
                 try
                 {
-                    StreamReader oSr = new StreamReader(oFs, System.Text.Encoding.Default);
+                    StreamReader oSr = new StreamReader(oFs, new UTF8Encoding(false));
                     string sData = oSr.ReadToEnd();
                     oSr.Close();
                     return sData;
