@@ -4,25 +4,25 @@ using System.Collections.Specialized;
 
 namespace RalroZo.FilesWebPages {
 	/// <summary>
-	/// Filesft ɫʽҳ 
+	/// Files保存编辑文件页
 	/// </summary>
 	public class UCFilesEditOK : Skins {
-		#region Զ
+		#region 自定义属性
 		private string __filePath;
 		private string __fileCont;
 		private string __phyFilePath;
 		private NameValueCollection userinfo;
 
 		/// <summary>
-		/// ļ·
+		/// 文件路径
 		/// </summary>
 		public string FilePath {
 			get {return __filePath;}
 		}
 		#endregion
-		#region ¼
+		#region 事件
 		/// <summary>
-		/// ʼ
+		/// 初始化
 		/// </summary>
 		/// <param name="sender">object</param>
 		/// <param name="e">System.EventArgs</param>
@@ -50,11 +50,11 @@ namespace RalroZo.FilesWebPages {
 				if (fi.Exists) {
 					if (Str.Fix(userinfo["PribenixUserGrade"],0) == 1 || Str.CheckFileType(userinfo["UserFileType"],__filePath)) {
 						beAttr = fi.Attributes;
-						if ((beAttr & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {	//дļʱצֻĶ...ļԸڵ
+						if ((beAttr & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) {	//写文件前先去掉只读属性，写完后恢复
 							fi.Attributes = beAttr ^ FileAttributes.ReadOnly;
 							needClearAttr = true;
 						}
-						if (WriteTextFile(__phyFilePath,__fileCont) == false) {	//д
+						if (WriteTextFile(__phyFilePath,__fileCont) == false) {	//写文件失败
 							if (needClearAttr) fi.Attributes = beAttr;
 							ShowErrorInfo("errWriteFile");
 						} else if (needClearAttr) fi.Attributes = beAttr;

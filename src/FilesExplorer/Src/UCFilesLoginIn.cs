@@ -5,21 +5,21 @@ using System.Web.Security;
 
 namespace RalroZo.FilesWebPages {
 	/// <summary>
-	/// Filesͳһ½ҳ
+	/// Files统一登录页
 	/// </summary>
 	public class UCFilesLoginIn : Skins {
-		#region Զ
+		#region 自定义属性
 		private string backUrl;
 		/// <summary>
-		/// ɹµתַ
+		/// 登录成功后的转向地址
 		/// </summary>
 		public string RefUrl {
 			get {return backUrl == null ? "" : backUrl;}
 		}
 		#endregion
-		#region ¼
+		#region 事件
 		/// <summary>
-		/// ʼ
+		/// 初始化
 		///	</summary>
 		/// <param name="sender">object</param>
 		/// <param name="e">System.EventArgs</param>

@@ -5,59 +5,59 @@ using System.Diagnostics;
 
 namespace RalroZo.FilesWebPages {
 	/// <summary>
-	/// Filesļв 
+	/// Files文件及目录操作页
 	/// </summary>
 	public class UCFilesOper : Skins {
-		#region Զ
+		#region 自定义属性
 		private string curPath;
-		private string sourcePath;		//Դ·
+		private string sourcePath;		//源路径
 		private string destPath;
 		private string key;
 		private string newName;
-		private int di = 1, df = 1;		//Ŀļ
+		private int di = 1, df = 1;		//目录、文件列表的页码
 		private NameValueCollection userinfo;
 
 		/// <summary>
-		/// ǰļ·
+		/// 当前目录路径
 		/// </summary>
 		public string CurPath {
 			get {return curPath==null ? DefaultPath : curPath;}
 		}
 		/// <summary>
-		/// ΪļԴ·
+		/// 被操作文件或目录的物理路径
 		/// </summary>
 		public string SourcePath {
 			get {return sourcePath==null ? Request.MapPath(DefaultPath) : sourcePath;}
 		}
 		/// <summary>
-		/// ļļ
+		/// 被操作的文件或目录名
 		/// </summary>
 		public string KeyStr {
 			get {return key==null ? "" : key;}
 		}
 		/// <summary>
-		/// µļļ
+		/// 新的文件或目录名
 		/// </summary>
 		public string NewName {
 			get {return newName;}
 		}
 		/// <summary>
-		/// Ŀҳ
+		/// 目录列表页码
 		/// </summary>
 		public int DirPage {
 			get {return di;}
 		}
 		/// <summary>
-		/// ļҳ
+		/// 文件列表页码
 		/// </summary>
 		public int FilePage {
 			get {return df;}
 		}
 		#endregion
 
-		#region ¼
+		#region 事件
 		/// <summary>
-		/// ʼ
+		/// 初始化
 		/// </summary>
 		/// <param name="sender">object</param>
 		/// <param name="e">System.EventArgs</param>
@@ -88,7 +88,7 @@ namespace RalroZo.FilesWebPages {
 					Response.End();
 				}
 				switch(Request.QueryString["act"]) {
-					#region ɾļ
+					#region 删除文件
 					case "del":
 						if (File.Exists(sourcePath)) {
 							try {
@@ -101,7 +101,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("fileNotExist");
 						break;
 						#endregion
-						#region ɾĿ¼
+						#region 删除目录
 					case "delDir":
 						di = new DirectoryInfo(sourcePath);
 						if (di.Exists) {
@@ -115,7 +115,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("dirNotExist");
 						break;
 						#endregion
-						#region ļ
+						#region 重命名文件
 					case "ren":
 						if (File.Exists(sourcePath)) {
 							newName = Request.QueryString["newName"];
@@ -135,7 +135,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("fileNotExist");
 						break;
 						#endregion
-						#region Ŀ¼
+						#region 重命名目录
 					case "renDir":
 						di = new DirectoryInfo(sourcePath);
 						if (di.Exists) {
@@ -155,7 +155,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("dirNotExist");
 						break;
 						#endregion
-						#region ½ļ
+						#region 新建文件
 					case "creFile":
 						if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1 && !Str.CheckFileType(userinfo["UserFileType"],key)) ShowErrorInfo("errFileType");
 						di = new DirectoryInfo(Request.MapPath(curPath));
@@ -174,7 +174,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("dirNotExist");
 						break;
 						#endregion
-						#region ½Ŀ¼
+						#region 新建目录
 					case "creDir":
 						di = new DirectoryInfo(Request.MapPath(curPath));
 						if (di.Exists) {
@@ -192,7 +192,7 @@ namespace RalroZo.FilesWebPages {
 						} else ShowErrorInfo("curDirNotExist");
 						break;
 						#endregion
-						#region ѹ
+						#region 压缩当前目录
 					case "rar":
 						try {
 							Process prc = Process.Start(Request.MapPath("FilesRar.exe"),"a -r -- "+QuoteArg(Request.MapPath(curPath)+Path.DirectorySeparatorChar+key)+" "+QuoteArg(Request.MapPath(curPath)));
@@ -217,7 +217,7 @@ namespace RalroZo.FilesWebPages {
 					Process prc;
 					ProcessStartInfo psi;
 					switch(Request.Form["act"]) {
-						#region 套/Ƶļ/ļ
+						#region 复制/剪切文件和目录
 						case "copy":
 						case "cut":
 							ses = new NameValueCollection();
@@ -228,12 +228,12 @@ namespace RalroZo.FilesWebPages {
 							Session["FilesSubCont"] = ses;
 							break;
 						#endregion
-						#region ļ
+						#region 粘贴
 						case "paste":
 							if (Session["FilesSubCont"] is NameValueCollection) {
 							ses = (NameValueCollection)Session["FilesSubCont"];
 								if (ses["SourcePath"] != null) {
-									#region ƻļ
+									#region 复制或移动文件
 									key = ses["SubFile"];
 									if (key != null) {
 										skey = key.Split(',');
@@ -247,7 +247,7 @@ namespace RalroZo.FilesWebPages {
 										} else {
 											for(n=0; n<=m; n++) {
 												try {
-													if (!File.Exists(Request.MapPath(curPath+skey[n])))	//Чļʲ
+													if (!File.Exists(Request.MapPath(curPath+skey[n])))	//目标文件不存在时才复制
 														File.Copy(Request.MapPath(ses["SourcePath"]+skey[n].Replace("ecma",",").Replace("eslf","e")),Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e")));
 
 												} catch {}
@@ -256,7 +256,7 @@ namespace RalroZo.FilesWebPages {
 									}
 									#endregion
 
-									#region ƻļ
+									#region 复制或移动目录
 									key = ses["SubDir"];
 									if (key != null) {
 										skey = key.Split(',');
@@ -275,7 +275,7 @@ namespace RalroZo.FilesWebPages {
 												try {
 													string s = Request.MapPath(ses["SourcePath"]+skey[n].Replace("ecma",",").Replace("eslf","e"));
 													string d = Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e"));
-													if (d.ToLower().IndexOf(s.ToLower()) != 0 && !Directory.Exists(d))	//ƵĿļڼ
+													if (d.ToLower().IndexOf(s.ToLower()) != 0 && !Directory.Exists(d))	//不能复制到自身的子目录中
 														DirHelper.CopyDirectory(s,d);
 												} catch {}
 											}
@@ -287,7 +287,7 @@ namespace RalroZo.FilesWebPages {
 							}
 							break;
 						#endregion
-						#region Ŀ¼
+						#region 删除目录
 						case "del":
 							key = Request.Form["SubDir"];
 							if (key != null && Str.IsRightName(key)) {
@@ -304,7 +304,7 @@ namespace RalroZo.FilesWebPages {
 								}
 							}
 							#endregion
-							#region ɾ
+							#region 删除文件
 							key = Request.Form["SubFile"];
 							if (key != null && Str.IsRightName(key)) {
 								skey = key.Split(',');
@@ -321,7 +321,7 @@ namespace RalroZo.FilesWebPages {
 							}
 							break;
 						#endregion
-						#region ѹļ
+						#region 解压缩文件
 						case "ext":
 							if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1) ShowErrorInfo("noRarExtAuthorization");
 							key = Request.Form["SubFile"];

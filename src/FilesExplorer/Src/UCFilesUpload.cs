@@ -7,10 +7,10 @@ using System.Web.UI.WebControls;
 
 namespace RalroZo.FilesWebPages {
 	/// <summary>
-	/// Files允ļ
+	/// Files上传文件页
 	/// </summary>
 	public class UCFilesUpload : Skins {
-		#region Զ
+		#region 自定义属性
 		private int allCount = 0;
 		private int failCount = 0;
 		private int maxSize = 0;
@@ -22,40 +22,40 @@ namespace RalroZo.FilesWebPages {
 		private NameValueCollection userinfo;
 
 		/// <summary>
-		/// ǰļ·
+		/// 当前目录路径
 		/// </summary>
 		protected string CurrentPath {
 			get {return curPath;}
 		}
 		/// <summary>
-		/// Լϴɹļ
+		/// 本次上传成功的文件数
 		/// </summary>
 		protected int UploadCount {
 			get {return allCount;}
 		}
 		/// <summary>
-		/// Լϴʧܵļ
+		/// 本次上传失败的文件数
 		/// </summary>
 		protected int UpFailCount {
 			get {return failCount;}
 		}
 		/// <summary>
-		/// ζ׼ϴļС(K)
+		/// 允许上传的单个文件最大字节数
 		/// </summary>
 		protected int MaxFileSize {
 			get {return maxSize;}
 		}
 		/// <summary>
-		/// ɾϴļ
+		/// 允许上传的文件类型
 		/// </summary>
 		protected string AuthFileType {
 			get {return userinfo["UserFileType"];}
 		}
 		#endregion
 
-		#region ¼
+		#region 事件
 		/// <summary>
-		/// ʼ
+		/// 初始化
 		/// </summary>
 		/// <param name="sender">object</param>
 		/// <param name="e">EventArgs</param>
