@@ -34,7 +34,7 @@ namespace RalroZo.FilesWebPages
 			_refUrl = Request.QueryString["ref"];
 			if (_refUrl==null && Request.UrlReferrer!=null)
 				_refUrl = Request.UrlReferrer.PathAndQuery;
-			this.precessTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
+			this.processTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
 		}
 	}
 }

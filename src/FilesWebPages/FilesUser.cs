@@ -153,7 +153,7 @@ namespace RalroZo.FilesWebPages
 					}
 				}
 			}
-			this.precessTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
+			this.processTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
 		}
 
 

@@ -188,7 +188,7 @@ namespace RalroZo.FilesWebPages
 				}
 				else if (this.cTmpCtrl!=null) this.cTmpCtrl.Visible = false;
 			}
-			this.precessTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
+			this.processTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
 		}
 	}
 }

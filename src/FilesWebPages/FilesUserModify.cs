@@ -244,7 +244,7 @@ namespace RalroZo.FilesWebPages
 					else ShowErrorInfo("errUserID");
 				}
 			}
-			this.precessTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
+			this.processTime = (DateTime.Now.TimeOfDay.Subtract(startTime)).TotalMilliseconds.ToString();
 		}
 	}
 }

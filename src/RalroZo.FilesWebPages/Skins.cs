@@ -38,7 +38,7 @@ namespace RalroZo.FilesWebPages
         protected string nTime;
         protected string UserIp;
         protected TimeSpan startTime;
-        protected string precessTime;
+        protected string processTime;
         protected OleDbCommand oCmd;
         protected OleDbDataReader oDr;
         protected OleDbConnection oConn;
@@ -469,7 +469,7 @@ namespace RalroZo.FilesWebPages
             filesSysName = sConfig;
             startTime = DateTime.Now.TimeOfDay;
             nTime = DateTime.Now.TimeOfDay.TotalSeconds.ToString();
-            precessTime = "0";
+            processTime = "0";
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace RalroZo.FilesWebPages
             }
             #endregion
 
-            precessTime = DateTime.Now.TimeOfDay.Subtract(startTime).TotalMilliseconds.ToString();
+            processTime = DateTime.Now.TimeOfDay.Subtract(startTime).TotalMilliseconds.ToString();
         }
 
         protected string EditErrDesc = "";

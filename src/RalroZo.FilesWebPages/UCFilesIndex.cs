@@ -242,7 +242,7 @@ namespace RalroZo.FilesWebPages
             }
             #endregion
             
-            precessTime = DateTime.Now.TimeOfDay.Subtract(startTime).TotalMilliseconds.ToString();
+            processTime = DateTime.Now.TimeOfDay.Subtract(startTime).TotalMilliseconds.ToString();
         }
 
         protected FileInfo GetFileInfo(object oF)

@@ -67,7 +67,7 @@ namespace RalroZo.FilesWebPages {
 				ShowErrorInfo("errPath");
 				Response.End();
 			}
-			precessTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
+			processTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
 		}
 		#endregion
 	}

@@ -84,7 +84,7 @@ namespace RalroZo.FilesWebPages {
 					if (cTmpCtrl != null) cTmpCtrl.Visible = false;
 				}
 			}
-			precessTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
+			processTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
 		}
 		#endregion
 	}

@@ -350,7 +350,7 @@ namespace RalroZo.FilesWebPages {
 					}
 				}
 			}
-			precessTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
+			processTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
 		}
 		#endregion
 

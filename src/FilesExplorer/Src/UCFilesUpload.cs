@@ -167,7 +167,7 @@ namespace RalroZo.FilesWebPages {
 				cTmpCtrl = cUserCtrl.FindControl("upFilesInfo");
 				if (cTmpCtrl != null) cTmpCtrl.Visible = false;
 			}
-			precessTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
+			processTime = Convert.ToString((DateTime.Now).TimeOfDay.Subtract(startTime).TotalMilliseconds);
 		}
 		#endregion
 
