@@ -57,11 +57,11 @@ namespace RalroZo.FilesWebPages
         internal void LoadSkinControl(string s)
         {
             Controls.Clear() ;
-            string [] cNVLstSK = ConfigurationSettings.AppSettings["FilesSkins"].Split(';') ;
-            int nSKID = 0 ;
+            string [] sFilesSkins = ConfigurationSettings.AppSettings["FilesSkins"].Split(';') ;
+            int nSkinID = 0 ;
             if (Request.Cookies!=null && Request.Cookies["FilesNetInfo"]!=null)
-                nSKID = Math.Min(Math.Max(Skins.Str.Fix(Request.Cookies["FilesNetInfo"].Values["skin"],0),0),cNVLstSK.GetUpperBound(0)) ;
-            string bSKName = cNVLstSK[nSKID].Substring(cNVLstSK[nSKID].LastIndexOf('|')+1) ;
+                nSkinID = Math.Min(Math.Max(Skins.Str.Fix(Request.Cookies["FilesNetInfo"].Values["skin"],0),0),sFilesSkins.GetUpperBound(0)) ;
+            string sSkinName = sFilesSkins[nSkinID].Substring(sFilesSkins[nSkinID].LastIndexOf('|')+1) ;
 			
 			string thisHost = string.Compare(Request.Url.Host , 0 , "www." , 0 , 4 , true) == 0 ? Request.Url.Host.Substring(4) : Request.Url.Host ;
 
@@ -70,7 +70,7 @@ namespace RalroZo.FilesWebPages
 				Response.Write("<br><br><center style='font-size:12px'>已超过系统试用期，请至<a href='http://www.vendor.example'>vendor.example</a>获取Licence！</center>") ;
 				Response.End() ;
 			}else{
-				Control aLoadCon = LoadControl("./skin/"+bSKName+"/"+s) ;
+				Control aLoadCon = LoadControl("./skin/"+sSkinName+"/"+s) ;
 				Controls.Add(aLoadCon) ;
 			}
         }

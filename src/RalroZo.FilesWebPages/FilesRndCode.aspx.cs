@@ -17,12 +17,12 @@ namespace RalroZo.FilesWebPages
 	/// </summary>
 	public class FilesRndCode : FilesPage
 	{
-		private bool DrawCode( string sCaptcha , System.Drawing.Color sftClr , System.Drawing.Color sbgClr , int width , int Height)
+		private bool DrawCode( string sCaptcha , System.Drawing.Color ftClr , System.Drawing.Color bgClr , int width , int height)
 		{ 
-			Bitmap btmp = new Bitmap(width,Height) ;
+			Bitmap btmp = new Bitmap(width,height) ;
 			Graphics grap = Graphics.FromImage(btmp) ;
-			grap.Clear(sbgClr);
-			grap.DrawString(sCaptcha,new Font("Arial",9,FontStyle.Bold),new SolidBrush(sftClr),1,1) ;
+			grap.Clear(bgClr);
+			grap.DrawString(sCaptcha,new Font("Arial",9,FontStyle.Bold),new SolidBrush(ftClr),1,1) ;
 			grap.Dispose() ;
 			Response.ContentType = "image/gif" ;
 			btmp.Save(Response.OutputStream , ImageFormat.Gif) ;

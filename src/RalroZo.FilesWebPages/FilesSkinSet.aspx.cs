@@ -23,10 +23,10 @@ namespace RalroZo.FilesWebPages
             string sAct = Request.QueryString["act"] ;
             if (sAct=="setSkin") 
             {
-                string [] cNVLstSK = ConfigurationSettings.AppSettings["FilesSkins"].Split(';') ;
-                int nSKID = Math.Min(Math.Max(0,Skins.Str.Fix(Request.QueryString["id"],0)),cNVLstSK.GetUpperBound(0)) ;
+                string [] sFilesSkins = ConfigurationSettings.AppSettings["FilesSkins"].Split(';') ;
+                int nSkinID = Math.Min(Math.Max(0,Skins.Str.Fix(Request.QueryString["id"],0)),sFilesSkins.GetUpperBound(0)) ;
                 HttpCookie aCook = new HttpCookie("FilesNetInfo") ; 
-                aCook.Values["skin"] = nSKID.ToString() ;
+                aCook.Values["skin"] = nSkinID.ToString() ;
                 aCook.Expires = DateTime.Now.AddDays(365) ;
                 Response.Cookies.Add(aCook) ;
                 if(Request.UrlReferrer!=null)

@@ -14,7 +14,7 @@ namespace RalroZo.FilesWebPages {
 		private string destPath;
 		private string key;
 		private string newName;
-		private int di = 1, df = 1;		//目录、文件列表的页码
+		private int dirPage = 1, filePage = 1;		//目录、文件列表的页码
 		private NameValueCollection userinfo;
 
 		/// <summary>
@@ -45,13 +45,13 @@ namespace RalroZo.FilesWebPages {
 		/// 目录列表页码
 		/// </summary>
 		public int DirPage {
-			get {return di;}
+			get {return dirPage;}
 		}
 		/// <summary>
 		/// 文件列表页码
 		/// </summary>
 		public int FilePage {
-			get {return df;}
+			get {return filePage;}
 		}
 		#endregion
 
@@ -73,8 +73,8 @@ namespace RalroZo.FilesWebPages {
 			curPath = GetCurrentPath(Request.QueryString["path"],userinfo["UserRootDir"]);
 			if (Str.Fix(userinfo["PribenixUserGrade"],0) != 1 && curPath.ToLower().IndexOf(userinfo["UserRootDir"].ToLower()) != 0) ShowErrorInfo("noDirAuthorization");
 			
-			this.di = Math.Max(1,Str.Fix(Request.QueryString["d"],1));
-			this.df = Math.Max(1,Str.Fix(Request.QueryString["f"],1));
+			this.dirPage = Math.Max(1,Str.Fix(Request.QueryString["d"],1));
+			this.filePage = Math.Max(1,Str.Fix(Request.QueryString["f"],1));
 			if (Request.HttpMethod != "POST") {
 				key = Request.QueryString["key"];
 				if (key == null || !Str.IsRightName(key)) {
