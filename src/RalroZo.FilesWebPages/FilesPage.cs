@@ -77,8 +77,7 @@ namespace RalroZo.FilesWebPages
         internal void LoadSkinControl()
         {
             string sExeFileName = System.IO.Path.GetFileNameWithoutExtension(Request.CurrentExecutionFilePath);
-            string sExeFileNameAscx = sExeFileName + ".ascx";
-            this.LoadSkinControl(sExeFileNameAscx);
+            this.LoadSkinControl(sExeFileName + ".ascx");
         }
 
         internal void CheckUserSession()

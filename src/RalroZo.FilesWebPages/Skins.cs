@@ -62,11 +62,9 @@ namespace RalroZo.FilesWebPages
             public static int GetStrLen(string Str)
             {
                 int iLen = 0;
-                char cTmp;
 
-                foreach (char cTmpI in Str)
+                foreach (char cTmp in Str)
                 {
-                    cTmp = cTmpI;
                     if (cTmp > 127) iLen += 2;
                     else iLen ++;
                 }
@@ -85,11 +83,9 @@ namespace RalroZo.FilesWebPages
             {
                 int iLen = 0, iSub = 0, i = 0;
                 string outStr;
-                char cTmp;
 
-                foreach (char cTmpI in Str)
+                foreach (char cTmp in Str)
                 {
-                    cTmp = cTmpI;
                     iSub ++;
                     if (cTmp > 127) iLen +=2;
                     else iLen ++;
@@ -438,7 +434,7 @@ namespace RalroZo.FilesWebPages
 
             public static int Fix(string oStr, int nRe)
             {
-                return (int)CDbl(oStr, (double)nRe);
+                return (int)CDbl(oStr, nRe);
             }
 
             public static int Fix(string oStr)
@@ -448,7 +444,7 @@ namespace RalroZo.FilesWebPages
 
             public static long FixLng(string oStr, long nRe)
             {
-                return (long)CDbl(oStr, (double)nRe);
+                return (long)CDbl(oStr, nRe);
             }
 
             public static long FixLng(string oStr)

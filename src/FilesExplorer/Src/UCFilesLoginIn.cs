@@ -30,10 +30,10 @@ namespace RalroZo.FilesWebPages {
 			string username,passwd,uLoginCode,sCode;
 			NameValueCollection userinfo;
 			if (Request.RequestType == "POST") {
-				username = Request.Form["UserName"] as string;
-				passwd = Request.Form["UserPwd"] as string;
+				username = Request.Form["UserName"];
+				passwd = Request.Form["UserPwd"];
 				if (LoginCode) {
-					uLoginCode = Request.Form["LoginCode"] as string;
+					uLoginCode = Request.Form["LoginCode"];
 					sCode = Session["FilesUserRndCode"] as string;
 					if (sCode != null && uLoginCode == sCode) {
 						Session.Remove("FilesUserRndCode");
