@@ -18,7 +18,7 @@ namespace RalroZo.FilesWebPages {
 		protected DataTable oDTable = new DataTable("upFileInfo");
 		private DataColumn oDColumn;
 		private DataRow oDRow;
-		private Repeater realUp;
+		private Repeater rpUpFiles;
 		private NameValueCollection userinfo;
 
 		/// <summary>
@@ -153,9 +153,9 @@ namespace RalroZo.FilesWebPages {
 				if (extractRar) prc.Dispose();
 				cTmpCtrl = cUserCtrl.FindControl("upFilesInfo");
 				if (cTmpCtrl is Repeater) {
-					realUp = (Repeater)cTmpCtrl;
-					realUp.DataSource = oDTable;
-					realUp.DataBind();
+					rpUpFiles = (Repeater)cTmpCtrl;
+					rpUpFiles.DataSource = oDTable;
+					rpUpFiles.DataBind();
 				}
 				cTmpCtrl = cUserCtrl.FindControl("formUpload");
 				if (cTmpCtrl != null) cTmpCtrl.Visible = false;
