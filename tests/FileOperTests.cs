@@ -105,8 +105,8 @@ namespace FilesNet.Tests
         {
             File.WriteAllText(Folder("others") + "/a.txt", "theirs");
             var user = site.AddUser("operator", "/operator/");
-            Directory.CreateDirectory(site.PathOf("operator/others"));
-            Directory.CreateDirectory(site.PathOf("operator/sub/deep"));
+            Folder("operator/others");
+            Folder("operator/sub/deep");
             user.Get("FilesOper.aspx?path=/operator/../others/&act=del&key=a.txt");
             user.Post("FilesOper.aspx?path=/operator/", "act", "cut", "SubFile", "../others/a.txt");
             user.Post("FilesOper.aspx?path=/operator/sub/", "act", "paste");
