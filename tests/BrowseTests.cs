@@ -49,6 +49,9 @@ namespace FilesNet.Tests
             Assert.Contains("当前目录：/rooted/", page);
             Assert.Equal(new[] { "a1.txt" }, Files(page));
             Assert.DoesNotContain("[skin]", page);
+            Directory.CreateDirectory(site.PathOf("rootedsibling"));
+            var sibling = site.AddUser("rootedsib", "/rooted");
+            Assert.Contains("当前目录：/rooted/", Browser.Text(sibling.Get("FilesExplorer.aspx?path=/rootedsibling/")));
         }
     }
 }

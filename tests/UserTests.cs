@@ -47,6 +47,9 @@ namespace FilesNet.Tests
             var page = Browser.Text(Add(admin, "ab"));
             Assert.Contains("用户名只能由3到12个英文", page);
             Assert.False(SignsIn("ab", "password1"));
+            page = Browser.Text(admin.Post("FilesUserAdd.aspx?p=1", "UserID", "sibling", "UserPwd", "password1", "UserFileType", "txt",
+                "UserRootDir", "/sib", "UserDefaultDir", "/sibling/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10"));
+            Assert.Contains("用户默认目录必须是用户管理目录的一部分", page);
         }
 
         [Fact]

@@ -150,7 +150,7 @@ namespace RalroZo.FilesWebPages
 					else if (_userFileType=="") formItemErrInfo = "您填写的用户文件类型不正确，请仔细检查！";
 					else if (!Str.IsVirtualPath(_userRootDir)) formItemErrInfo = "您填写的用户管理目录不正确，请仔细检查！";
 					else if (!Str.IsVirtualPath(_userDefaultDir)) formItemErrInfo = "您填写的用户默认目录不正确，请仔细检查！";
-					else if (string.Compare(_userRootDir, 0, _userDefaultDir, 0, _userRootDir.Length, true)!=0) formItemErrInfo = "用户默认目录必须是用户管理目录的一部分！";
+					else if (string.Compare(_userRootDir.TrimEnd('/')+"/", 0, _userDefaultDir+"/", 0, _userRootDir.TrimEnd('/').Length+1, true)!=0) formItemErrInfo = "用户默认目录必须是用户管理目录的一部分！";
 					else
 					{
 						string sqlStr = "insert into FilesUser (PribenixUserID,PribenixUserPwd,PribenixUserGrade,UserFileType,UserRootDir,UserDefaultDir,UserMaxFileSize,UserDirPageSize,UserFilePageSize) values ('"

@@ -51,7 +51,7 @@ namespace RalroZo.FilesWebPages {
 								userinfo["PribenixUserPwd"] = oDr["PribenixUserPwd"].ToString();
 								userinfo["PribenixUserGrade"] = oDr["PribenixUserGrade"].ToString();
 								userinfo["UserFileType"] = oDr["UserFileType"].ToString();
-								userinfo["UserRootDir"] = oDr.GetInt32(2)==1 ? "/" : oDr["UserRootDir"].ToString().ToLower();
+								userinfo["UserRootDir"] = oDr.GetInt32(2)==1 ? "/" : oDr["UserRootDir"].ToString().ToLower().TrimEnd('/')+"/";
 								userinfo["UserDefaultDir"] = oDr["UserDefaultDir"].ToString().ToLower();
 								if (userinfo["UserDefaultDir"].IndexOf(userinfo["UserRootDir"]) != 0) userinfo["UserDefaultDir"] = userinfo["UserRootDir"];
 								userinfo["UserMaxFileSize"] = oDr["UserMaxFileSize"].ToString();
