@@ -32,6 +32,7 @@ namespace FilesNet.Tests
             Assert.Equal(3, first.Length);
             Assert.Equal(2, second.Length);
             Assert.Equal(new[] { "a1.txt", "b2.txt", "c3.txt", "d4.txt", "f5.txt" }, first.Concat(second).OrderBy(n => n));
+            Assert.Equal(first, Files(Browser.Text(browser.Get("FilesExplorer.aspx?path=/pager/&d=0&f=0"))));
         }
 
         [Fact]

@@ -101,8 +101,8 @@ namespace RalroZo.FilesWebPages
 
             iFilePageSize = Math.Min(200, Math.Max(2, Str.Fix(FilesUserInfo["UserFilePageSize"], 20)));
             iDirPageSize = Math.Min(200, Math.Max(2, Str.Fix(FilesUserInfo["UserDirPageSize"], 20)));
-            iCurDirPage = Str.Fix(Request.QueryString["d"], 1);
-            iCurFilePage = Str.Fix(Request.QueryString["f"], 1);
+            iCurDirPage = Math.Max(1, Str.Fix(Request.QueryString["d"], 1));
+            iCurFilePage = Math.Max(1, Str.Fix(Request.QueryString["f"], 1));
             fFilter = Str.GetRightFilter(Request.QueryString["FileFilter"]);
 
             fPath = GetCurrentPath(Request.QueryString["path"], FilesUserInfo["UserRootDir"], FilesUserInfo["UserDefaultDir"]);
