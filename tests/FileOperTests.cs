@@ -141,7 +141,7 @@ namespace FilesNet.Tests
             var browser = site.AddUser("uploader", "/uploader/", "txt", 100);
             var page = Browser.Text(browser.Post("FilesUpload.aspx", Upload("/uploader/", ("ok.txt", 10), ("no.exe", 10), ("big.txt", 500))));
             Assert.Equal(new[] { "ok.txt" }, Directory.GetFiles(site.PathOf("uploader")).Select(Path.GetFileName));
-            Assert.Contains("上传成功 1 个，失败 1 个", page);
+            Assert.Contains("上传成功 1 个，失败 2 个", page);
         }
 
         [Fact]

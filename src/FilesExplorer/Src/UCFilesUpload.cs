@@ -114,40 +114,38 @@ namespace RalroZo.FilesWebPages {
 				oDTable.Columns.Add(oDColumn);
 				for(int i=0; i<iCount; i++) {
 					oUpFile = hsFile[i];
-					if (userinfo["PribenixUserGrade"]=="1" || Str.CheckFileType(userinfo["UserFileType"],oUpFile.FileName)) {
-						if (oUpFile.ContentLength > 0 && (userinfo["PribenixUserGrade"]=="1" || oUpFile.ContentLength < maxSize)) {
-							curFile = Str.GetExtName(oUpFile.FileName.Replace('/','\\'),'\\');
-							if (curFile == "") curFile = oUpFile.FileName;
-							curFile = Request.MapPath(curPath+curFile);
-							oDRow = oDTable.NewRow();
-							oDRow["sourceFile"] = oUpFile.FileName;
-							oDRow["destFile"] = curPath+Str.GetExtName("\\"+oUpFile.FileName.Replace('/','\\'),'\\');
-							try {
-								oUpFile.SaveAs(curFile);
-								oDRow["upState"] = "√";
-								allCount ++;
-							} catch {
-								oDRow["upState"] = "×";
-								failCount ++;
-							}
-							oDRow["fileSize"] = oUpFile.ContentLength.ToString();
-							oDTable.Rows.Add(oDRow);
-							if (extractRar && oUpFile.FileName.Length > 4 && oUpFile.FileName.Substring(oUpFile.FileName.Length-4,4).ToLower() == ".rar") {
-								try {
-									psi.Arguments = "x -p- -o+ -- "+QuoteArg(curFile)+" "+QuoteArg(Request.MapPath(curPath));
-									prc.Start();
-									prc.Close();
-								} catch {}
-							}
-						} else {
-							failCount ++;
-							oDRow = oDTable.NewRow();
-							oDRow["sourceFile"] = oUpFile.FileName;
-							oDRow["destFile"] = "....";
+					if (oUpFile.ContentLength > 0 && (userinfo["PribenixUserGrade"]=="1" || (Str.CheckFileType(userinfo["UserFileType"],oUpFile.FileName) && oUpFile.ContentLength < maxSize))) {
+						curFile = Str.GetExtName(oUpFile.FileName.Replace('/','\\'),'\\');
+						if (curFile == "") curFile = oUpFile.FileName;
+						curFile = Request.MapPath(curPath+curFile);
+						oDRow = oDTable.NewRow();
+						oDRow["sourceFile"] = oUpFile.FileName;
+						oDRow["destFile"] = curPath+Str.GetExtName("\\"+oUpFile.FileName.Replace('/','\\'),'\\');
+						try {
+							oUpFile.SaveAs(curFile);
+							oDRow["upState"] = "√";
+							allCount ++;
+						} catch {
 							oDRow["upState"] = "×";
-							if (oUpFile.ContentLength < maxSize) oDRow["fileSize"] = oUpFile.ContentLength.ToString(); else oDRow["fileSize"] = "<font color='#FF3333'>"+oUpFile.ContentLength.ToString()+"</font>";
-							oDTable.Rows.Add(oDRow);
+							failCount ++;
 						}
+						oDRow["fileSize"] = oUpFile.ContentLength.ToString();
+						oDTable.Rows.Add(oDRow);
+						if (extractRar && oUpFile.FileName.Length > 4 && oUpFile.FileName.Substring(oUpFile.FileName.Length-4,4).ToLower() == ".rar") {
+							try {
+								psi.Arguments = "x -p- -o+ -- "+QuoteArg(curFile)+" "+QuoteArg(Request.MapPath(curPath));
+								prc.Start();
+								prc.Close();
+							} catch {}
+						}
+					} else {
+						failCount ++;
+						oDRow = oDTable.NewRow();
+						oDRow["sourceFile"] = oUpFile.FileName;
+						oDRow["destFile"] = "....";
+						oDRow["upState"] = "×";
+						if (oUpFile.ContentLength < maxSize) oDRow["fileSize"] = oUpFile.ContentLength.ToString(); else oDRow["fileSize"] = "<font color='#FF3333'>"+oUpFile.ContentLength.ToString()+"</font>";
+						oDTable.Rows.Add(oDRow);
 					}
 				}
 				if (extractRar) prc.Dispose();
