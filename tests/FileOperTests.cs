@@ -43,6 +43,19 @@ namespace FilesNet.Tests
             Assert.Equal("kept", File.ReadAllText(site.PathOf("exists/a.txt")));
         }
 
+        [Fact]
+        public void CreatingAFileInAReadOnlyFolderLeavesItReadOnly()
+        {
+            var dir = new DirectoryInfo(Folder("readonly"));
+            dir.Attributes |= FileAttributes.ReadOnly;
+            Browser.Admin(site).Get("FilesOper.aspx?path=/readonly/&act=creFile&key=a.txt");
+            dir.Refresh();
+            var attributes = dir.Attributes;
+            dir.Attributes &= ~FileAttributes.ReadOnly;
+            Assert.True(File.Exists(dir.FullName + "/a.txt"));
+            Assert.True(attributes.HasFlag(FileAttributes.ReadOnly));
+        }
+
         void CheckedItems(string act)
         {
             string from = Folder(act + "from"), to = Folder(act + "to");

@@ -168,6 +168,7 @@ namespace RalroZo.FilesWebPages {
 								}
 								fi = new FileInfo(sourcePath);
 								if (fi.Exists) ShowErrorInfo("creFileExists"); else fi.Create().Close();
+								if (needClearAttr) di.Attributes = beAttr;
 							} catch {
 								ShowErrorInfo("errCreFile");
 							}
