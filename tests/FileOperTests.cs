@@ -190,6 +190,19 @@ namespace FilesNet.Tests
         }
 
         [Fact]
+        public void PackingWithoutTheArchiverShowsAnError()
+        {
+            Folder("nopack");
+            File.Move(site.PathOf("FilesRar.exe"), site.PathOf("FilesRar.off"));
+            try
+            {
+                var response = Browser.Admin(site).Get("FilesOper.aspx?path=/nopack/&act=rar&key=nopack");
+                Assert.StartsWith("/FilesErrInfo.aspx?e=errRar", Browser.Location(response));
+            }
+            finally { File.Move(site.PathOf("FilesRar.off"), site.PathOf("FilesRar.exe")); }
+        }
+
+        [Fact]
         public void UserCannotUnpack()
         {
             var user = site.AddUser("unpacker", "/unpacker/");

@@ -200,6 +200,7 @@ namespace RalroZo.FilesWebPages {
 							prc.Close();
 							prc.Dispose();
 						} catch {
+							ShowErrorInfo("errRar");
 						}
 						break;
 						#endregion

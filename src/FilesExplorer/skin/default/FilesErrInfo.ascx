@@ -31,6 +31,7 @@
 <% } else if (ErrType=="renFileExist") { %>新文件名已存在，无法重命名！
 <% } else if (ErrType=="renDirExist") { %>新目录名已存在，无法重命名！
 <% } else if (ErrType=="errWriteFile") { %>保存文件失败！
+<% } else if (ErrType=="errRar") { %>压缩当前目录失败！
 <% } else if (ErrType=="noDirAuthorization") { %>你没有访问该目录的权限！
 <% } else if (ErrType=="noFileAuthorization") { %>你没有访问该文件的权限！
 <% } else if (ErrType=="noRarExtAuthorization") { %>你没有解压缩文件的权限！
