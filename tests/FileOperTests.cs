@@ -65,6 +65,7 @@ namespace FilesNet.Tests
             var admin = Browser.Admin(site);
             admin.Post("FilesOper.aspx?path=/" + act + "from/", "act", act, "SubDir", "sub", "SubFile", "aecmaeslf.txt");
             Assert.Contains("value=\"paste\"", Browser.Text(admin.Get("FilesExplorer.aspx?path=/" + act + "to/")));
+            File.WriteAllText(to + "/aecmaeslf.txt", "other");
             admin.Post("FilesOper.aspx?path=/" + act + "to/", "act", "paste");
             Assert.Equal("file", File.ReadAllText(to + "/a,e.txt"));
             Assert.Equal("deep", File.ReadAllText(to + "/sub/deep/b.txt"));

@@ -249,7 +249,7 @@ namespace RalroZo.FilesWebPages {
 										} else {
 											for(n=0; n<=m; n++) {
 												try {
-													if (!File.Exists(Request.MapPath(curPath+skey[n])))	//目标文件不存在时才复制
+													if (!File.Exists(Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e"))))	//目标文件不存在时才复制
 														File.Copy(Request.MapPath(ses["SourcePath"]+skey[n].Replace("ecma",",").Replace("eslf","e")),Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e")));
 
 												} catch {}
