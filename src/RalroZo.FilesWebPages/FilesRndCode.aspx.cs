@@ -19,14 +19,18 @@ namespace RalroZo.FilesWebPages
 	{
 		private bool DrawCode( string sCaptcha , System.Drawing.Color ftClr , System.Drawing.Color bgClr , int width , int height)
 		{ 
-			Bitmap btmp = new Bitmap(width,height) ;
-			Graphics grap = Graphics.FromImage(btmp) ;
-			grap.Clear(bgClr);
-			grap.DrawString(sCaptcha,new Font("Arial",9,FontStyle.Bold),new SolidBrush(ftClr),1,1) ;
-			grap.Dispose() ;
-			Response.ContentType = "image/gif" ;
-			btmp.Save(Response.OutputStream , ImageFormat.Gif) ;
-			btmp.Dispose() ;
+			using (Bitmap btmp = new Bitmap(width,height))
+			{
+				using (Graphics grap = Graphics.FromImage(btmp))
+				using (Font font = new Font("Arial",9,FontStyle.Bold))
+				using (SolidBrush brush = new SolidBrush(ftClr))
+				{
+					grap.Clear(bgClr);
+					grap.DrawString(sCaptcha,font,brush,1,1) ;
+				}
+				Response.ContentType = "image/gif" ;
+				btmp.Save(Response.OutputStream , ImageFormat.Gif) ;
+			}
 			return true ;
 		}
 		private static int NextSecure(int min , int max)
