@@ -326,7 +326,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.IndexOf('\\') > -1 || sName.IndexOf(':') > -1) return false;
                 
-                for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
+                for (int i = 0; i <= System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return false;
 
                 return true;
@@ -336,7 +336,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1) return false;
                 
-                for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
+                for (int i = 0; i <= System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return false;
 
                 return true;
@@ -346,7 +346,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sName.IndexOf('*') > -1 || sName.IndexOf('?') > -1 || sName.Replace('\\', '/').IndexOf('/') > -1 || ("," + sName + ",").IndexOf(",..,") > -1) return false;
                 
-                for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
+                for (int i = 0; i <= System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return false;
 
                 return true;
@@ -356,7 +356,7 @@ namespace RalroZo.FilesWebPages
             {
                 if (sName == null || sName.Trim() == "" || sName.Replace('\\', '/').IndexOf('/') > -1 || sName.Trim().LastIndexOf("..") == sName.Trim().Length - 2) return "*";
                 
-                for (int i = 0; i < System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
+                for (int i = 0; i <= System.IO.Path.InvalidPathChars.GetUpperBound(0); i ++)
                     if (sName.IndexOf(System.IO.Path.InvalidPathChars[i]) > -1) return "*";
 
                 return sName;
