@@ -96,7 +96,7 @@ namespace RalroZo.FilesWebPages
 
                 if (Str.Length > iSub)
                 {
-                    for (i = 1; i <= 6;i++)
+                    for (i = 1; i <= 6 && i < iSub;i++)
                     {
                         if (Str[iSub - i] > 127) iLen -= 2;
                         else iLen --;
