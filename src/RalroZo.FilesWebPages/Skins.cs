@@ -630,6 +630,7 @@ namespace RalroZo.FilesWebPages
                 }
                 catch
                 {
+                    oFs.Close();
                     return null;
                 }
             }
