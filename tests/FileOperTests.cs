@@ -80,6 +80,20 @@ namespace FilesNet.Tests
         public void CutThenPasteMovesThem() { CheckedItems("cut"); }
 
         [Fact]
+        public void CopyPastesAFolderIntoASiblingThatStartsWithItsNameButNotIntoItself()
+        {
+            string dir = Folder("sibcopy");
+            File.WriteAllText(Folder("sibcopy/a") + "/f.txt", "f");
+            Folder("sibcopy/ab");
+            var admin = Browser.Admin(site);
+            admin.Post("FilesOper.aspx?path=/sibcopy/", "act", "copy", "SubDir", "a");
+            admin.Post("FilesOper.aspx?path=/sibcopy/ab/", "act", "paste");
+            admin.Post("FilesOper.aspx?path=/sibcopy/a/", "act", "paste");
+            Assert.Equal("f", File.ReadAllText(dir + "/ab/a/f.txt"));
+            Assert.False(Directory.Exists(dir + "/a/a"));
+        }
+
+        [Fact]
         public void DeleteRemovesAllCheckedItems()
         {
             string dir = Folder("delchecked");

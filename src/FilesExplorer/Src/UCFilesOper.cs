@@ -277,7 +277,7 @@ namespace RalroZo.FilesWebPages {
 												try {
 													string s = Request.MapPath(ses["SourcePath"]+skey[n].Replace("ecma",",").Replace("eslf","e"));
 													string d = Request.MapPath(curPath+skey[n].Replace("ecma",",").Replace("eslf","e"));
-													if (d.ToLower().IndexOf(s.ToLower()) != 0 && !Directory.Exists(d))	//不能复制到自身的子目录中
+													if ((d+Path.DirectorySeparatorChar).ToLower().IndexOf((s+Path.DirectorySeparatorChar).ToLower()) != 0 && !Directory.Exists(d))	//不能复制到自身的子目录中
 														DirHelper.CopyDirectory(s,d);
 												} catch {}
 											}
