@@ -11,10 +11,10 @@ namespace FilesNet.Tests
         public UserTests(Site site) { this.site = site; }
 
 
-        static System.Net.Http.HttpResponseMessage Add(Browser admin, string id, string password = "password1")
+        static System.Net.Http.HttpResponseMessage Add(Browser admin, string id, string root = null, string defaultDir = null)
         {
-            return admin.Post("FilesUserAdd.aspx?p=1", "UserID", id, "UserPwd", password, "UserFileType", "txt",
-                "UserRootDir", "/" + id + "/", "UserDefaultDir", "/" + id + "/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10");
+            return admin.Post("FilesUserAdd.aspx?p=1", "UserID", id, "UserPwd", "password1", "UserFileType", "txt",
+                "UserRootDir", root ?? "/" + id + "/", "UserDefaultDir", defaultDir ?? "/" + id + "/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10");
         }
 
         static string[] Listed(string page)
@@ -47,9 +47,7 @@ namespace FilesNet.Tests
             var page = Browser.Text(Add(admin, "ab"));
             Assert.Contains("用户名只能由3到12个英文", page);
             Assert.False(SignsIn("ab", "password1"));
-            page = Browser.Text(admin.Post("FilesUserAdd.aspx?p=1", "UserID", "sibling", "UserPwd", "password1", "UserFileType", "txt",
-                "UserRootDir", "/sib", "UserDefaultDir", "/sibling/", "MaxFileSize", "50", "DirPageSize", "10", "FilePageSize", "10"));
-            Assert.Contains("用户默认目录必须是用户管理目录的一部分", page);
+            Assert.Contains("用户默认目录必须是用户管理目录的一部分", Browser.Text(Add(admin, "sibling", "/sib", "/sibling/")));
         }
 
         [Fact]
